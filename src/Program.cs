@@ -81,7 +81,7 @@ namespace Evmevio.ResetModem
                 ns = prm.IndexOf(':');
                 if (ns >= 0)
                 {
-                    options.Add(prm.Substring(0, ns).Trim(), prm.Substring(ns + 1).Trim());
+                    options[prm.Substring(0, ns).Trim()] = prm.Substring(ns + 1).Trim();
                 }
             }
             
@@ -89,8 +89,8 @@ namespace Evmevio.ResetModem
         }
 
         /// <summary>
-        /// Sends one form POST and returns once the body is written; the response is never read, so
-        /// a wrong password or HTTP error is not detected here.
+        /// Sends one form POST and waits for the reply, so the login is done before the reboot is
+        /// sent; the reply is closed unread, so a wrong password is not detected here.
         /// </summary>
         static void MakePost(string url, string postData)
         {
@@ -110,6 +110,7 @@ namespace Evmevio.ResetModem
             Stream postStream = wRequest.GetRequestStream();
             postStream.Write(bytes, 0, bytes.Length);
             postStream.Close();
+            wRequest.GetResponse().Close();
         }
 
 	}

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -41,19 +40,6 @@ namespace Evmevio.ResetModem.Tests
             return modem;
         }
 
-        // The program exits once the bodies are written, so the posts may still be on their way.
-        static List<string> WaitForPosts(Modem modem, int count)
-        {
-            for (int tries = 0; tries < 100 && modem.Received.Count < count; tries++)
-            {
-                Thread.Sleep(50);
-            }
-            lock (modem.Received)
-            {
-                return new List<string>(modem.Received);
-            }
-        }
-
         [Fact]
         public void HelpAloneShowsSyntaxAndOptions()
         {
@@ -74,7 +60,7 @@ namespace Evmevio.ResetModem.Tests
 
             Assert.StartsWith("Reset signal sent successfully", output);
             Assert.EndsWith(" at " + address, output.TrimEnd());
-            Assert.Equal(new[] { "login accepted", "reboot" }, WaitForPosts(modem, 2));
+            Assert.Equal(new[] { "login accepted", "reboot" }, modem.Received);
         }
 
         [Fact]
@@ -85,12 +71,12 @@ namespace Evmevio.ResetModem.Tests
 
             // "/password" alone sends an empty password.
             Run("/ip:" + address, "/password");
-            Assert.Equal(new[] { "login refused", "reboot refused" }, WaitForPosts(modem, 2));
+            Assert.Equal(new[] { "login refused", "reboot refused" }, modem.Received);
 
             // "/?" beside another argument is no call for help.
             string output = Run("/?", "/ip:" + address, "/password:123456");
             Assert.DoesNotContain("Syntax:", output);
-            Assert.Equal(new[] { "login refused", "reboot refused", "login accepted", "reboot" }, WaitForPosts(modem, 4));
+            Assert.Equal(new[] { "login refused", "reboot refused", "login accepted", "reboot" }, modem.Received);
         }
     }
 }
