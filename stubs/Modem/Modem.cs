@@ -53,10 +53,7 @@ namespace Evmevio.ResetModem.Stubs
                 if (line != null)
                 {
                     Console.WriteLine(line);
-                    lock (Received)
-                    {
-                        Received.Add(line);
-                    }
+                    Received.Add(line);
                 }
                 context.Response.Close();
             }
