@@ -74,14 +74,14 @@ namespace Evmevio.ResetModem
         static Dictionary<string, string> GetArgs(string[] args)
         {
             Dictionary<string, string> options = new Dictionary<string, string>();
-            int ns;
+            int colonIndex;
 
             foreach (string prm in args)
             {
-                ns = prm.IndexOf(':');
-                if (ns >= 0)
+                colonIndex = prm.IndexOf(':');
+                if (colonIndex >= 0)
                 {
-                    options[prm.Substring(0, ns).Trim()] = prm.Substring(ns + 1).Trim();
+                    options[prm.Substring(0, colonIndex).Trim()] = prm.Substring(colonIndex + 1).Trim();
                 }
             }
             
